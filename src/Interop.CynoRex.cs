@@ -4,6 +4,20 @@ namespace CynoRex
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
+    [ComImport, Guid("8DB0EFD4-1001-4D67-9A1F-4E366E27F2DA"), TypeLibType(0x10C0)]
+    public interface FrameImage
+    {
+    }
+
+    [ComImport, Guid("4911A3C2-B16C-473D-9804-3C1E83E882A0"), TypeLibType(0x10C0)]
+    public interface IIPCamera
+    {
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(4)]
+        void GetConfigXml([MarshalAs(UnmanagedType.BStr)] out string configXml);
+        [DispId(5), MethodImpl(MethodImplOptions.InternalCall)]
+        void SetConfigXml([In, MarshalAs(UnmanagedType.BStr)] string configXml);
+    }
+
     /// <summary>
     /// TypeLibType 0x10C0 marks the interface as hidden, dual and OLE-automation compatible, so
     /// every argument must stay an automation type.
@@ -83,6 +97,11 @@ namespace CynoRex
         void RemoveAt(int index);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(6)]
         void Clear();
+    }
+
+    [ComImport, Guid("4911A3C2-B16C-473D-9804-3C1E83E882A0"), CoClass(typeof(IPCameraClass))]
+    public interface IPCamera : IIPCamera
+    {
     }
 
     /// <summary>
@@ -178,6 +197,11 @@ namespace CynoRex
         void SetConfigXml([In, MarshalAs(UnmanagedType.BStr)] string configXml);
     }
 
+    [ComImport, Guid("39A5483D-152C-4628-80D6-28DC92F97751"), CoClass(typeof(ImageOverlayClass))]
+    public interface ImageOverlay : IImageOverlay
+    {
+    }
+
     [ClassInterface(ClassInterfaceType.None), TypeLibType(TypeLibTypeFlags.FCanCreate), Guid("88F1B1E3-CBE5-4FD5-BF16-FEAA4ABB6082"), ComImport]
     public class ImageOverlayClass : IImageOverlay, ImageOverlay
     {
@@ -191,6 +215,11 @@ namespace CynoRex
         public virtual extern void SetImageBufferUpdated();
     }
 
+    [ComImport, Guid("96DD6AF2-3802-43BF-A159-09BBA412FAFE"), CoClass(typeof(MotionZoneClass))]
+    public interface MotionZone : IMotionZone
+    {
+    }
+
     [Guid("F1F1FD36-F01B-440E-8149-47DDDFBB614C"), TypeLibType(TypeLibTypeFlags.FCanCreate), ComImport, ClassInterface(ClassInterfaceType.None)]
     public class MotionZoneClass : IMotionZone, MotionZone
     {
@@ -198,6 +227,11 @@ namespace CynoRex
         public virtual extern void GetConfigXml([MarshalAs(UnmanagedType.BStr)] out string configXml);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(7)]
         public virtual extern void SetConfigXml([MarshalAs(UnmanagedType.BStr), In] string configXml);
+    }
+
+    [ComImport, Guid("0970CF50-678B-4E7F-A686-25F32D433072"), CoClass(typeof(MotionZoneCollectionClass))]
+    public interface MotionZoneCollection : IMotionZoneCollection
+    {
     }
 
     [TypeLibType(TypeLibTypeFlags.FCanCreate), ComImport, ClassInterface(ClassInterfaceType.None), Guid("23B5181A-9C39-462A-AF40-034A4532A287")]
@@ -213,6 +247,11 @@ namespace CynoRex
         public virtual extern void Clear();
     }
 
+    [ComImport, Guid("6804FF4B-913B-4B82-A761-5CCAF6650205"), CoClass(typeof(OutputVideoFileClass))]
+    public interface OutputVideoFile : IOutputVideoFile
+    {
+    }
+
     [ClassInterface(ClassInterfaceType.None), TypeLibType(TypeLibTypeFlags.FCanCreate), Guid("72480A5A-EBA2-41C3-8104-F6D369F4036F"), ComImport]
     public class OutputVideoFileClass : IOutputVideoFile, OutputVideoFile
     {
@@ -220,6 +259,11 @@ namespace CynoRex
         public virtual extern void GetConfigXml([MarshalAs(UnmanagedType.BStr)] out string configXml);
         [DispId(4), MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void SetConfigXml([In, MarshalAs(UnmanagedType.BStr)] string configXml);
+    }
+
+    [ComImport, Guid("95817658-0CDA-4B86-AC88-54591E232068"), CoClass(typeof(OverlayCollectionClass))]
+    public interface OverlayCollection : IOverlayCollection
+    {
     }
 
     [ClassInterface(ClassInterfaceType.None), Guid("9479C137-135E-467D-9360-471E37E25D0E"), TypeLibType(TypeLibTypeFlags.FCanCreate), ComImport]
@@ -262,6 +306,11 @@ namespace CynoRex
         RATECTRL_VBR = 2
     }
 
+    [ComImport, Guid("9CA41286-ED2E-456B-9A5C-164717A84DF9"), CoClass(typeof(VideoCaptureClass))]
+    public interface VideoCapture : IVideoCapture, _IVideoCaptureEvents_Event
+    {
+    }
+
     /// <summary>
     /// The double-NUL terminated string in ComSourceInterfaces names the outgoing events interface;
     /// the _IVideoCaptureEvents_Event interface this class implements hooks .NET event handlers to
@@ -284,6 +333,12 @@ namespace CynoRex
         public virtual extern void GetCurrentFrame([MarshalAs(UnmanagedType.Interface)] out FrameImage frame);
         [DispId(0x12), MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void ShareImageBuffer([MarshalAs(UnmanagedType.BStr)] string Name);
+        [method: MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern event _IVideoCaptureEvents_FrameReceivedEventHandler FrameReceived;
+        [method: MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern event _IVideoCaptureEvents_StateChangedEventHandler StateChanged;
+        [method: MethodImpl(MethodImplOptions.InternalCall)]
+        public virtual extern event _IVideoCaptureEvents_ErrorEventHandler Error;
     }
 
     /// <summary>
@@ -298,6 +353,11 @@ namespace CynoRex
         VCS_Stopping = 4
     }
 
+    [ComImport, Guid("CBC37783-5C75-475B-8611-93C9CA7BD3EC"), CoClass(typeof(VideoCaptureUtilsClass))]
+    public interface VideoCaptureUtils : IVideoCaptureUtils
+    {
+    }
+
     [ComImport, TypeLibType(TypeLibTypeFlags.FCanCreate), ClassInterface(ClassInterfaceType.None), Guid("0653A7C2-9541-43DD-840B-1C6D7A66A40D")]
     public class VideoCaptureUtilsClass : IVideoCaptureUtils, VideoCaptureUtils
     {
@@ -305,6 +365,11 @@ namespace CynoRex
         public virtual extern void SetTraceFile([MarshalAs(UnmanagedType.BStr)] string traceFileName);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(4)]
         public virtual extern void SetDeveloperLicenseKey([MarshalAs(UnmanagedType.BStr)] string licenseKey);
+    }
+
+    [ComImport, Guid("8A40EA7D-692C-40EE-9258-6436D1724739"), CoClass(typeof(VideoDeviceClass))]
+    public interface VideoDevice : IVideoDevice
+    {
     }
 
     [TypeLibType(TypeLibTypeFlags.FCanCreate), ComImport, ClassInterface(ClassInterfaceType.None), Guid("2989DBF3-E379-478E-8E20-7C5EA35163E6")]
@@ -320,6 +385,11 @@ namespace CynoRex
         public virtual extern void MakeCopy([MarshalAs(UnmanagedType.Interface)] out VideoDevice copy);
     }
 
+    [ComImport, Guid("32FBD980-57C3-416B-810C-E8A8FAF3B248"), CoClass(typeof(VideoDisplayControlClass))]
+    public interface VideoDisplayControl : IVideoDisplayControl, _IVideoDisplayControlEvents_Event
+    {
+    }
+
     /// <summary>
     /// FControl marks this class as an ActiveX control, so it has to be hosted in a container
     /// window instead of just created.
@@ -329,6 +399,11 @@ namespace CynoRex
     {
         [MethodImpl(MethodImplOptions.InternalCall), DispId(4)]
         public virtual extern void UpdateOverlays();
+    }
+
+    [ComImport, Guid("70AF59AC-483A-4935-B493-833D39869646"), CoClass(typeof(VideoFileClass))]
+    public interface VideoFile : IVideoFile
+    {
     }
 
     [ClassInterface(ClassInterfaceType.None), Guid("2163EDF7-77E3-4A3A-9226-ED6B73906233"), TypeLibType(TypeLibTypeFlags.FCanCreate), ComImport]
@@ -373,9 +448,110 @@ namespace CynoRex
     [ComVisible(false)]
     public delegate void _IVideoCaptureEvents_ErrorEventHandler([MarshalAs(UnmanagedType.Interface)] VideoCapture vidCap, int errorCode);
 
+    [ComEventInterface(typeof(_IVideoCaptureEvents), typeof(_IVideoCaptureEvents_EventProvider)), ComVisible(false)]
+    public interface _IVideoCaptureEvents_Event
+    {
+        event _IVideoCaptureEvents_FrameReceivedEventHandler FrameReceived;
+        event _IVideoCaptureEvents_StateChangedEventHandler StateChanged;
+        event _IVideoCaptureEvents_ErrorEventHandler Error;
+    }
+
+    internal sealed class _IVideoCaptureEvents_EventProvider : _IVideoCaptureEvents_Event
+    {
+        private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
+        private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
+        private System.Collections.Generic.List<_IVideoCaptureEvents_SinkHelper> m_aEventSinkHelpers = new System.Collections.Generic.List<_IVideoCaptureEvents_SinkHelper>();
+
+        public _IVideoCaptureEvents_EventProvider(object A_1)
+        {
+            m_ConnectionPointContainer = (System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)A_1;
+        }
+
+        private void Advise(Delegate handler, _IVideoCaptureEvents_SinkHelper sink)
+        {
+            if (handler == null) return;
+            lock (this)
+            {
+                if (m_ConnectionPoint == null)
+                {
+                    Guid iid = typeof(_IVideoCaptureEvents).GUID;
+                    m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
+                }
+                m_ConnectionPoint.Advise(sink, out sink.m_dwCookie);
+                m_aEventSinkHelpers.Add(sink);
+            }
+        }
+
+        private void Unadvise(Delegate handler, Func<_IVideoCaptureEvents_SinkHelper, Delegate> held)
+        {
+            if (handler == null) return;
+            lock (this)
+            {
+                int index = m_aEventSinkHelpers.FindIndex(sink => held(sink) == handler);
+                if (index < 0) return;
+                m_ConnectionPoint.Unadvise(m_aEventSinkHelpers[index].m_dwCookie);
+                m_aEventSinkHelpers.RemoveAt(index);
+                if (m_aEventSinkHelpers.Count > 0) return;
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                m_ConnectionPoint = null;
+            }
+        }
+
+        public event _IVideoCaptureEvents_FrameReceivedEventHandler FrameReceived
+        {
+            add { Advise(value, new _IVideoCaptureEvents_SinkHelper { m_FrameReceivedDelegate = value }); }
+            remove { Unadvise(value, sink => sink.m_FrameReceivedDelegate); }
+        }
+
+        public event _IVideoCaptureEvents_StateChangedEventHandler StateChanged
+        {
+            add { Advise(value, new _IVideoCaptureEvents_SinkHelper { m_StateChangedDelegate = value }); }
+            remove { Unadvise(value, sink => sink.m_StateChangedDelegate); }
+        }
+
+        public event _IVideoCaptureEvents_ErrorEventHandler Error
+        {
+            add { Advise(value, new _IVideoCaptureEvents_SinkHelper { m_ErrorDelegate = value }); }
+            remove { Unadvise(value, sink => sink.m_ErrorDelegate); }
+        }
+    }
+
     [ComVisible(false)]
     public delegate void _IVideoCaptureEvents_FrameReceivedEventHandler([MarshalAs(UnmanagedType.Interface)] VideoCapture vidCap, [MarshalAs(UnmanagedType.Interface)] FrameImage frame);
 
+    public sealed class _IVideoCaptureEvents_SinkHelper : _IVideoCaptureEvents
+    {
+        public _IVideoCaptureEvents_FrameReceivedEventHandler m_FrameReceivedDelegate;
+        public _IVideoCaptureEvents_StateChangedEventHandler m_StateChangedDelegate;
+        public _IVideoCaptureEvents_ErrorEventHandler m_ErrorDelegate;
+        public int m_dwCookie;
+
+        public void FrameReceived(VideoCapture vidCap, FrameImage frame)
+        {
+            m_FrameReceivedDelegate?.Invoke(vidCap, frame);
+        }
+
+        public void StateChanged(VideoCapture vidCap, VideoCaptureStateEnum State)
+        {
+            m_StateChangedDelegate?.Invoke(vidCap, State);
+        }
+
+        public void Error(VideoCapture vidCap, int errorCode)
+        {
+            m_ErrorDelegate?.Invoke(vidCap, errorCode);
+        }
+    }
+
     [ComVisible(false)]
     public delegate void _IVideoCaptureEvents_StateChangedEventHandler([MarshalAs(UnmanagedType.Interface)] VideoCapture vidCap, VideoCaptureStateEnum State);
+
+    [Guid("BA014869-4C08-4B53-87F2-735396BFB3B0"), ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), TypeLibType(TypeLibTypeFlags.FDispatchable)]
+    public interface _IVideoDisplayControlEvents
+    {
+    }
+
+    [ComVisible(false)]
+    public interface _IVideoDisplayControlEvents_Event
+    {
+    }
 }
