@@ -8,4 +8,9 @@ stubs/libole32.so: stubs/cynorex.c
 test: stubs/libole32.so
 	dotnet test tests
 
-.PHONY: test
+TRACE ?= trace.txt
+example: stubs/libole32.so
+	dotnet build example -v q -nologo
+	mono example/bin/Debug/net48/Example.exe $(TRACE)
+
+.PHONY: test example

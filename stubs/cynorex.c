@@ -11,6 +11,7 @@
 
 #define ERR_NO_SOURCE 1001 /* Error event: StartCapture on a capture whose config XML was never set */
 
+enum { VCS_STOPPED = 1, VCS_STARTED, VCS_STARTING, VCS_STOPPING }; /* VideoCaptureStateEnum */
 typedef int HRESULT;
 typedef unsigned short WCHAR;
 typedef struct { unsigned d1; unsigned short d2, d3; unsigned char d4[8]; } GUID;
@@ -28,10 +29,6 @@ typedef struct { unsigned d1; unsigned short d2, d3; unsigned char d4[8]; } GUID
 #define CONNECT_E_CANNOTCONNECT ((HRESULT)0x80040202)
 #define IID_IUnknown "00000000-0000-0000-C000-000000000046"
 #define IID_IDispatch "00020400-0000-0000-C000-000000000046"
-#define VCS_STOPPED 1
-#define VCS_STARTED 2
-#define VCS_STARTING 3
-#define VCS_STOPPING 4
 #define MAX_SINKS 16
 #define CALL(p, slot, type) ((type)(*(void ***)(p))[slot]) /* a COM method by vtable slot */
 
@@ -288,7 +285,7 @@ static HRESULT add(Obj *o, void *item)
     CALL(item, 1, unsigned (*)(void *))(item);
     o->items = realloc(o->items, (o->count + 1) * sizeof *o->items);
     o->items[o->count++] = item;
-    return done(o, "Add", S_OK, "%d items", o->count);
+    return done(o, "Add", S_OK, "count %d", o->count);
 }
 
 static HRESULT remove_item(Obj *o, void *item)
@@ -297,21 +294,21 @@ static HRESULT remove_item(Obj *o, void *item)
     for (i = 0; i < o->count && o->items[i] != item; i++) ;
     if (i == o->count) return done(o, "Remove", E_INVALIDARG, "not in the collection");
     take(o, i);
-    return done(o, "Remove", S_OK, "item %d, %d items left", i, o->count);
+    return done(o, "Remove", S_OK, "item %d, count %d", i, o->count);
 }
 
 static HRESULT remove_at(Obj *o, int index)
 {
     if (index < 0 || index >= o->count)
-        return done(o, "RemoveAt", E_INVALIDARG, "index %d of %d items", index, o->count);
+        return done(o, "RemoveAt", E_INVALIDARG, "index %d, count %d", index, o->count);
     take(o, index);
-    return done(o, "RemoveAt", S_OK, "index %d, %d items left", index, o->count);
+    return done(o, "RemoveAt", S_OK, "index %d, count %d", index, o->count);
 }
 
 static HRESULT clear(Obj *o)
 {
     while (o->count) take(o, o->count - 1);
-    return done(o, "Clear", S_OK, "0 items");
+    return done(o, "Clear", S_OK, "count 0");
 }
 
 static HRESULT show_properties(Obj *o) { return done(o, "ShowProperties", S_OK, "no dialog here, call %d", ++o->calls); }
