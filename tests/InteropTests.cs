@@ -64,9 +64,14 @@ public class InteropTests
         var capture = new VideoCapture();
         var events = Events(capture);
         var seen = new List<string>();
-        events.StateChanged += (sender, s) => seen.Add(s.ToString());
-        events.Error += (sender, code) => seen.Add("error " + code);
+        _IVideoCaptureEvents_StateChangedEventHandler state = (sender, s) => seen.Add(s.ToString());
+        _IVideoCaptureEvents_ErrorEventHandler error = (sender, code) => seen.Add("error " + code);
+        events.StateChanged += state;
+        events.Error += error;
         capture.StartCapture();
+        // Removed before the test ends: when the test's AppDomain unloads, Mono frees a sink that is still advised.
+        events.StateChanged -= state;
+        events.Error -= error;
         Assert.Equal(new[] { "error 1001" }, seen);
         Assert.Throws<COMException>(() => { FrameImage frame; capture.GetCurrentFrame(out frame); });
     }
