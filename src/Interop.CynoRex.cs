@@ -19,8 +19,8 @@ namespace CynoRex
     }
 
     /// <summary>
-    /// TypeLibType 0x10C0 marks the interface as hidden, dual and OLE-automation compatible, so
-    /// every argument must stay an automation type.
+    /// TypeLibType 0x10C0 marks the interface as dual, nonextensible and dispatchable, so every
+    /// argument must stay an automation type.
     /// </summary>
     [Guid("39A5483D-152C-4628-80D6-28DC92F97751"), ComImport, TypeLibType(0x10C0)]
     public interface IImageOverlay
