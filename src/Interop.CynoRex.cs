@@ -462,9 +462,9 @@ namespace CynoRex
         private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
         private System.Collections.Generic.List<_IVideoCaptureEvents_SinkHelper> m_aEventSinkHelpers = new System.Collections.Generic.List<_IVideoCaptureEvents_SinkHelper>();
 
-        public _IVideoCaptureEvents_EventProvider(object A_1)
+        public _IVideoCaptureEvents_EventProvider(object eventSource)
         {
-            m_ConnectionPointContainer = (System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)A_1;
+            m_ConnectionPointContainer = (System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)eventSource;
         }
 
         private void Advise(Delegate handler, _IVideoCaptureEvents_SinkHelper sink)
